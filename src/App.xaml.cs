@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -6,6 +7,13 @@ namespace ReadMyFace
 {
     public class App : Application
     {
+        /// <summary>
+        /// The Face API's base address, which both handlers of the media page post to; the
+        /// environment variable FACE_API_ENDPOINT points it at another server.
+        /// </summary>
+        public static string FaceApiEndpoint { get; set; } =
+            Environment.GetEnvironmentVariable("FACE_API_ENDPOINT") ?? "https://westeurope.api.cognitive.microsoft.com";
+
         public App ()
         {
             MainPage = new MainPage();

@@ -71,7 +71,7 @@ namespace ReadMyFace
                     // Only the attributes listed here are filled in the response; anything missing
                     // stays null and makes the member accesses below throw.
                     string queryString = "returnFaceAttributes=age,gender,smile,glasses,emotion,hair,makeup";
-                    var uri = "https://westeurope.api.cognitive.microsoft.com/face/v1.0/detect?" + queryString;
+                    var uri = App.FaceApiEndpoint + "/face/v1.0/detect?" + queryString;
 
                     HttpResponseMessage response;
 
@@ -244,7 +244,7 @@ namespace ReadMyFace
 
                     httpClient.DefaultRequestHeaders.Add("Ocp-Apim-Subscription-Key", "YOUR_FACE_API_SUBSCRIPTION_KEY");
                     string queryString = "returnFaceAttributes=age,gender,smile,glasses,emotion,hair,makeup";
-                    var uri = "https://westeurope.api.cognitive.microsoft.com/face/v1.0/detect?" + queryString;
+                    var uri = App.FaceApiEndpoint + "/face/v1.0/detect?" + queryString;
 
                     HttpResponseMessage response;
 
