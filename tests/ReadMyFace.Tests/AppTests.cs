@@ -12,9 +12,9 @@ namespace ReadMyFace.Tests
 {
     public class AppTests
     {
-        protected readonly StringWriter output = new StringWriter();
-        protected readonly App app;
-        protected readonly TextHost host;
+        readonly StringWriter output = new StringWriter();
+        readonly App app;
+        readonly TextHost host;
 
         public AppTests()
         {
