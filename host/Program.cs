@@ -81,16 +81,25 @@ namespace ReadMyFace.Host
             Console.WriteLine("== " + page.Title + " (page " + (carousel.Children.IndexOf(page) + 1) + " of " + carousel.Children.Count + ") ==");
             foreach (var element in page.Descendants())
             {
-                var view = element as View;
-                if (view == null || !view.IsVisible)
-                    continue;
-                if (view is Button button)
-                    Console.WriteLine("[" + button.Text + "]");
-                else if (view is Label label && !string.IsNullOrEmpty(label.Text))
-                    Console.WriteLine(label.Text);
-                else if (view is ActivityIndicator indicator && indicator.IsRunning)
-                    Console.WriteLine("(working...)");
+                if (element is View view)
+                    Print(view);
             }
+        }
+
+        /// <summary>
+        /// Prints a view as the screen shows it: a visible button as [text], a visible label that
+        /// holds text as that text, a line while a visible spinner runs; nothing for the rest.
+        /// </summary>
+        static void Print(View view)
+        {
+            if (!view.IsVisible)
+                return;
+            if (view is Button button)
+                Console.WriteLine("[" + button.Text + "]");
+            else if (view is Label label && !string.IsNullOrEmpty(label.Text))
+                Console.WriteLine(label.Text);
+            else if (view is ActivityIndicator indicator && indicator.IsRunning)
+                Console.WriteLine("(working...)");
         }
 
         /// <summary>
@@ -99,12 +108,11 @@ namespace ReadMyFace.Host
         public bool Handle(string line)
         {
             line = line.Trim();
-            var index = carousel.Children.IndexOf(carousel.CurrentPage);
             if (line == "q")
                 return false;
             if (line == ">" || line == "<")
             {
-                index += line == ">" ? 1 : -1;
+                var index = carousel.Children.IndexOf(carousel.CurrentPage) + (line == ">" ? 1 : -1);
                 if (index >= 0 && index < carousel.Children.Count)
                     carousel.CurrentPage = carousel.Children[index];
                 Show();
@@ -139,18 +147,15 @@ namespace ReadMyFace.Host
             lock (changedLabels)
             {
                 foreach (var label in changedLabels)
-                {
-                    if (label.IsVisible && !string.IsNullOrEmpty(label.Text))
-                        Console.WriteLine(label.Text);
-                }
+                    Print(label);
                 changedLabels.Clear();
             }
         }
 
         void OnIndicatorChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == ActivityIndicator.IsRunningProperty.PropertyName && ((ActivityIndicator)sender).IsRunning)
-                Console.WriteLine("(working...)");
+            if (e.PropertyName == ActivityIndicator.IsRunningProperty.PropertyName)
+                Print((ActivityIndicator)sender);
         }
     }
 
