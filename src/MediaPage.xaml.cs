@@ -58,12 +58,13 @@ namespace ReadMyFace
                 this.activityIndicator1.IsRunning = true;
 
                 using (var memStream = new MemoryStream())
+                using (var httpClient = new HttpClient())
                 {
                     // The bytes are copied out before the media file is disposed, because the
                     // upload reads from the copy after the file is gone.
-                    photo.GetStream().CopyTo(memStream);
+                    using (var photoStream = photo.GetStream())
+                        photoStream.CopyTo(memStream);
                     photo.Dispose();
-                    var httpClient = new HttpClient();
 
                     // The subscription key travels as a request header on every call; the region
                     // in the URI must be the one the key was issued for.
@@ -73,27 +74,25 @@ namespace ReadMyFace
                     string queryString = "returnFaceAttributes=age,gender,smile,glasses,emotion,hair,makeup";
                     var uri = App.FaceApiEndpoint + "/face/v1.0/detect?" + queryString;
 
-                    HttpResponseMessage response;
-
-                    // The image goes as raw bytes with an octet-stream type rather than as a URL
-                    // in a JSON body.
-                    using (var content = new ByteArrayContent(memStream.ToArray()))
-                    {
-                        content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
-
-
-                        response = await httpClient.PostAsync(uri, content);
-
-                    }
-                    // An HTTP error is not detected here; its body is parsed like a normal result,
-                    // and a failed request throws outside the try below.
-                    var contentStringAzure = await response.Content.ReadAsStringAsync();
-                    // JToken.Parse runs before the try, so a body that is not JSON throws here and
-                    // the spinner keeps running.
-                    Console.WriteLine("\nAzure Response:\n\n{0}\n", JToken.Parse(contentStringAzure).ToString());
-
                     try
                     {
+                        HttpResponseMessage response;
+
+                        // The image goes as raw bytes with an octet-stream type rather than as a URL
+                        // in a JSON body.
+                        using (var content = new ByteArrayContent(memStream.ToArray()))
+                        {
+                            content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+
+
+                            response = await httpClient.PostAsync(uri, content);
+
+                        }
+                        // An HTTP error is not detected here; its body is parsed like a normal result,
+                        // and a failed request, like a body that is not JSON, ends in the catch below.
+                        var contentStringAzure = await response.Content.ReadAsStringAsync();
+                        Console.WriteLine("\nAzure Response:\n\n{0}\n", JToken.Parse(contentStringAzure).ToString());
+
                         // An empty array makes index 0 throw, which the catch below reports as no
                         // face; only the first face is ever used when several are found.
                         List<RootObject> deserializedFile = JsonConvert.DeserializeObject<List<RootObject>>(contentStringAzure);
@@ -237,30 +236,31 @@ namespace ReadMyFace
                 this.activityIndicator1.IsRunning = true;
 
                 using (var memStream = new MemoryStream())
+                using (var httpClient = new HttpClient())
                 {
-                    photo.GetStream().CopyTo(memStream);
+                    using (var photoStream = photo.GetStream())
+                        photoStream.CopyTo(memStream);
                     photo.Dispose();
-                    var httpClient = new HttpClient();
 
                     httpClient.DefaultRequestHeaders.Add("Ocp-Apim-Subscription-Key", "YOUR_FACE_API_SUBSCRIPTION_KEY");
                     string queryString = "returnFaceAttributes=age,gender,smile,glasses,emotion,hair,makeup";
                     var uri = App.FaceApiEndpoint + "/face/v1.0/detect?" + queryString;
 
-                    HttpResponseMessage response;
-
-                    using (var content = new ByteArrayContent(memStream.ToArray()))
-                    {
-                        content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
-
-
-                        response = await httpClient.PostAsync(uri, content);
-
-                    }
-                    var contentStringAzure = await response.Content.ReadAsStringAsync();
-                    Console.WriteLine("\nAzure Response:\n\n{0}\n", JToken.Parse(contentStringAzure).ToString());
-
                     try
                     {
+                        HttpResponseMessage response;
+
+                        using (var content = new ByteArrayContent(memStream.ToArray()))
+                        {
+                            content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+
+
+                            response = await httpClient.PostAsync(uri, content);
+
+                        }
+                        var contentStringAzure = await response.Content.ReadAsStringAsync();
+                        Console.WriteLine("\nAzure Response:\n\n{0}\n", JToken.Parse(contentStringAzure).ToString());
+
                         List<RootObject> deserializedFile = JsonConvert.DeserializeObject<List<RootObject>>(contentStringAzure);
                         
                         Console.WriteLine("III Debug Azure: Age: " + deserializedFile[0].faceAttributes.age.ToString());

@@ -85,10 +85,13 @@ namespace ReadMyFace.Tests
             Assert.Equal("You don't wear makeup- because you don't need it anyway!", Label("labelMakeup").Text);
         }
 
-        [Fact]
-        public async Task NoFaceAlertsAndStopsTheSpinner()
+        [Theory]
+        [InlineData("Pick a photo", "[]")]
+        [InlineData("Pick a photo", "<html>Bad Gateway</html>")]
+        [InlineData("Take a photo", "<html>Bad Gateway</html>")]
+        public async Task NoFaceOrABodyThatIsNotJsonAlertsAndStopsTheSpinner(string button, string body)
         {
-            await Tap("Pick a photo", "[]");
+            await Tap(button, body);
 
             var spinner = page.FindByName<ActivityIndicator>("activityIndicator1");
             WaitUntil(() => !spinner.IsRunning);
@@ -109,10 +112,10 @@ namespace ReadMyFace.Tests
 
         /// <summary>
         /// Taps the button, gives the photo's path at the stand-in's question and answers the
-        /// request that follows with the JSON given; the request is returned once its body has
+        /// request that follows with the reply given; the request is returned once its body has
         /// been checked to be the photo's bytes.
         /// </summary>
-        async Task<HttpListenerRequest> Tap(string button, string json)
+        async Task<HttpListenerRequest> Tap(string button, string reply)
         {
             var pending = listener.GetContextAsync();
             Console.SetIn(new StringReader(photo + "\n"));
@@ -122,7 +125,7 @@ namespace ReadMyFace.Tests
             var body = new MemoryStream();
             context.Request.InputStream.CopyTo(body);
             Assert.Equal(photoBytes, body.ToArray());
-            var answer = Encoding.UTF8.GetBytes(json);
+            var answer = Encoding.UTF8.GetBytes(reply);
             context.Response.ContentType = "application/json";
             context.Response.OutputStream.Write(answer, 0, answer.Length);
             context.Response.Close();
