@@ -104,10 +104,8 @@ namespace ReadMyFace
                         var age = deserializedFile[0].faceAttributes.age;
                         var smiling = deserializedFile[0].faceAttributes.smile;
                         var glasses = deserializedFile[0].faceAttributes.glasses;
-                        var angry = deserializedFile[0].faceAttributes.emotion.anger;
                         var happy = deserializedFile[0].faceAttributes.emotion.happiness;
                         var sad = deserializedFile[0].faceAttributes.emotion.sadness;
-                        var surprised = deserializedFile[0].faceAttributes.emotion.surprise;
                         var makeup = deserializedFile[0].faceAttributes.makeup.eyeMakeup;
 
                         this.activityIndicator1.IsEnabled = false;
@@ -270,10 +268,8 @@ namespace ReadMyFace
                         var age = deserializedFile[0].faceAttributes.age;
                         var smiling = deserializedFile[0].faceAttributes.smile;
                         var glasses = deserializedFile[0].faceAttributes.glasses;
-                        var angry = deserializedFile[0].faceAttributes.emotion.anger;
                         var happy = deserializedFile[0].faceAttributes.emotion.happiness;
                         var sad = deserializedFile[0].faceAttributes.emotion.sadness;
-                        var surprised = deserializedFile[0].faceAttributes.emotion.surprise;
                         var makeup = deserializedFile[0].faceAttributes.makeup.eyeMakeup;
 
                         this.activityIndicator1.IsEnabled = false;
