@@ -95,18 +95,18 @@ namespace ReadMyFace
 
                         // An empty array makes index 0 throw, which the catch below reports as no
                         // face; only the first face is ever used when several are found.
-                        List<RootObject> deserializedFile = JsonConvert.DeserializeObject<List<RootObject>>(contentStringAzure);
+                        List<RootObject> faces = JsonConvert.DeserializeObject<List<RootObject>>(contentStringAzure);
                      
-                        Console.WriteLine("III Debug Azure: Age: " + deserializedFile[0].faceAttributes.age.ToString());
-                        Console.WriteLine("III Debug Azure: Gender: " + deserializedFile[0].faceAttributes.gender);
+                        Console.WriteLine("III Debug Azure: Age: " + faces[0].faceAttributes.age.ToString());
+                        Console.WriteLine("III Debug Azure: Gender: " + faces[0].faceAttributes.gender);
 
-                        var gender = deserializedFile[0].faceAttributes.gender;
-                        var age = deserializedFile[0].faceAttributes.age;
-                        var smiling = deserializedFile[0].faceAttributes.smile;
-                        var glasses = deserializedFile[0].faceAttributes.glasses;
-                        var happy = deserializedFile[0].faceAttributes.emotion.happiness;
-                        var sad = deserializedFile[0].faceAttributes.emotion.sadness;
-                        var makeup = deserializedFile[0].faceAttributes.makeup.eyeMakeup;
+                        var gender = faces[0].faceAttributes.gender;
+                        var age = faces[0].faceAttributes.age;
+                        var smiling = faces[0].faceAttributes.smile;
+                        var glasses = faces[0].faceAttributes.glasses;
+                        var happy = faces[0].faceAttributes.emotion.happiness;
+                        var sad = faces[0].faceAttributes.emotion.sadness;
+                        var makeup = faces[0].faceAttributes.makeup.eyeMakeup;
 
                         this.activityIndicator1.IsEnabled = false;
                         this.activityIndicator1.IsVisible = false;
@@ -259,18 +259,18 @@ namespace ReadMyFace
                         var contentStringAzure = await response.Content.ReadAsStringAsync();
                         Console.WriteLine("\nAzure Response:\n\n{0}\n", JToken.Parse(contentStringAzure).ToString());
 
-                        List<RootObject> deserializedFile = JsonConvert.DeserializeObject<List<RootObject>>(contentStringAzure);
+                        List<RootObject> faces = JsonConvert.DeserializeObject<List<RootObject>>(contentStringAzure);
                         
-                        Console.WriteLine("III Debug Azure: Age: " + deserializedFile[0].faceAttributes.age.ToString());
-                        Console.WriteLine("III Debug Azure: Gender: " + deserializedFile[0].faceAttributes.gender);
+                        Console.WriteLine("III Debug Azure: Age: " + faces[0].faceAttributes.age.ToString());
+                        Console.WriteLine("III Debug Azure: Gender: " + faces[0].faceAttributes.gender);
 
-                        var gender = deserializedFile[0].faceAttributes.gender;
-                        var age = deserializedFile[0].faceAttributes.age;
-                        var smiling = deserializedFile[0].faceAttributes.smile;
-                        var glasses = deserializedFile[0].faceAttributes.glasses;
-                        var happy = deserializedFile[0].faceAttributes.emotion.happiness;
-                        var sad = deserializedFile[0].faceAttributes.emotion.sadness;
-                        var makeup = deserializedFile[0].faceAttributes.makeup.eyeMakeup;
+                        var gender = faces[0].faceAttributes.gender;
+                        var age = faces[0].faceAttributes.age;
+                        var smiling = faces[0].faceAttributes.smile;
+                        var glasses = faces[0].faceAttributes.glasses;
+                        var happy = faces[0].faceAttributes.emotion.happiness;
+                        var sad = faces[0].faceAttributes.emotion.sadness;
+                        var makeup = faces[0].faceAttributes.makeup.eyeMakeup;
 
                         this.activityIndicator1.IsEnabled = false;
                         this.activityIndicator1.IsVisible = false;
